@@ -174,9 +174,9 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 		{
 			// initData must be SecurityCredentials or null; any other type throws
 			// InvalidCastException, which is wrapped as an initialization error.
-			_credentials = (SecurityCredentials)initData;
 			try
 			{
+				_credentials = (SecurityCredentials)initData;
 				InitializeInterceptorInstance();
 			}
 			catch (BaseException)
