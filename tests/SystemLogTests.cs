@@ -11,7 +11,6 @@ using TrackIt.Core.Credential;
 using TrackIt.Core.DAO.SystemLog;
 using TrackIt.Core.DataAccess;
 using TrackIt.Core.Security;
-using TrackIt.Core.SystemLog;
 using TrackIt.Core.SystemLog.SystemLogImpl;
 using TrackIt.Framework.Component;
 using TrackIt.Framework.ErrorHandling;
