@@ -12,14 +12,14 @@ namespace TrackIt.Core.Configuration
 	/// </summary>
 	public sealed class ConfigurationManager
 	{
-		internal static readonly XElement File =
+		internal static readonly XElement Root =
 			XDocument.Load(Path.Combine(AppContext.BaseDirectory, "TrackIt.config")).Root;
 
 		private readonly DeploymentSpec _deploymentSpec;
 
 		public ConfigurationManager(string componentName)
 		{
-			XElement spec = File.Elements("Component")
+			XElement spec = Root.Elements("Component")
 				.Single(c => (string)c.Attribute("Name") == componentName).Element("DeploymentSpec");
 			_deploymentSpec = new DeploymentSpec((string)spec.Attribute("ImplementationClass"),
 				Enum.Parse<InstanceCreationStrategyType>((string)spec.Attribute("InstanceCreationStrategy")),
@@ -36,7 +36,7 @@ namespace TrackIt.Core.Configuration
 		/// </summary>
 		public static string ConnectionString
 		{
-			get { return (string)File.Element("Database").Attribute("ConnectionString"); }
+			get { return (string)Root.Element("Database").Attribute("ConnectionString"); }
 		}
 	}
 
@@ -54,7 +54,7 @@ namespace TrackIt.Core.Configuration
 		/// </summary>
 		public static ConfigurationSection GetComponentFrameworkConfigurationSection()
 		{
-			return new ConfigurationSection(ConfigurationManager.File.Element("ComponentFramework"));
+			return new ConfigurationSection(ConfigurationManager.Root.Element("ComponentFramework"));
 		}
 	}
 
