@@ -16,7 +16,7 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 	{
 		private static object _interceptorCreationLock = new object();
 		private static Type _interceptorClassReflectedType = null;
-		private static bool _interceptorClassInitialized = false;
+		private static volatile bool _interceptorClassInitialized = false;
 
         public static SystemLogInterceptor GetInterceptorInstance()
         {
@@ -30,11 +30,6 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 				{
 					if (!_interceptorClassInitialized)
 					{
-						// The flag is set before the configuration is read, so if the read fails
-						// the exception is thrown only once and later calls quietly use the
-						// default interceptor.
-						_interceptorClassInitialized = true;
-                            
 						// Only do this shared initialization once
 						try
 						{
@@ -63,6 +58,10 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 							throw new SystemLogException(e, ErrorCode.ComponentInitializationError, 
 								"Service Interceptor");
 						}
+
+						// Set last so other threads never see the flag before the type is looked up;
+						// a failed lookup leaves it unset, and the next call fails the same way.
+						_interceptorClassInitialized = true;
 					}
 				}
 			}
