@@ -228,7 +228,7 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 		private SystemLogImpl GetImplementationInstance()
 		{
 			SystemLogImpl impl = null;
-			InstanceCreationStrategyType instanceCreationStrategyType = InstanceCreationStrategyType.Unknown;
+			InstanceCreationStrategyType instanceCreationStrategyType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
 			if (!IsCreationStrategyInitialized)
 			{
@@ -239,7 +239,6 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 					if (!IsCreationStrategyInitialized)
 					{
 						ImplementationClassName = ConfigurationManager.DeploymentSpec.ImplementationClass;
-						instanceCreationStrategyType = ConfigurationManager.DeploymentSpec.InstanceCreationStrategy;
 
 						ConfigurationSection frameworkConfigurationSection = RampComponentConfiguration.GetComponentFrameworkConfigurationSection();
 
@@ -287,8 +286,6 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 				}
 			}
 
-			// Only the first initializing call has read the strategy type from config; every later
-			// call stores Unknown here.
 			impl.CreationStrategyType = instanceCreationStrategyType;
 
 			return impl;
