@@ -305,17 +305,15 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 		internal SecurityCredentials GetClientCredentialsFromContext()
 		{
 			// NOTE THAT THIS METHOD DOES NOT PERFORM ANY AUTHENTICATION checks on the credentials.
-			var map = ThreadingContextMap;
-			var mapLock = ContextMapLock;
-			lock (mapLock)
+			lock (ContextMapLock)
 			{
 				// Credentials are keyed by thread id, so a lookup only works on the thread that
 				// set them.
 				int currThread = SystemUtility.CurrentThreadId;
 
-				if (map.ContainsKey(currThread))
+				if (ThreadingContextMap.ContainsKey(currThread))
 				{
-					return map[currThread];
+					return ThreadingContextMap[currThread];
 				}
 				else
 				{
@@ -329,32 +327,28 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 		[DebuggerNonUserCode]
 		internal void SetClientCredentialsInContext(SecurityCredentials credentials)
 		{
-			var map = ThreadingContextMap;
-			var mapLock = ContextMapLock;
-			lock (mapLock)
+			lock (ContextMapLock)
 			{
 				int currThread = SystemUtility.CurrentThreadId;
 				// Replaces any stale entry left by an earlier call on the same thread id.
-				if (map.ContainsKey(currThread))
+				if (ThreadingContextMap.ContainsKey(currThread))
 				{
-					map.Remove(currThread);
+					ThreadingContextMap.Remove(currThread);
 				}
 
-				map[currThread] = credentials;
+				ThreadingContextMap[currThread] = credentials;
 			}
 		}
 
 		[DebuggerNonUserCode]
 		internal void RemoveClientCredentialsFromContext()
 		{
-			var map = ThreadingContextMap;
-			var mapLock = ContextMapLock;
-			lock (mapLock)
+			lock (ContextMapLock)
 			{
 				int currThread = SystemUtility.CurrentThreadId;
-				if (map.ContainsKey(currThread))
+				if (ThreadingContextMap.ContainsKey(currThread))
 				{
-					map.Remove(currThread);
+					ThreadingContextMap.Remove(currThread);
 				}
 			}
 		}
