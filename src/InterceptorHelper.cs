@@ -33,7 +33,6 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 						// Only do this shared initialization once
 						try
 						{
-							interceptorClassName = null;
 							interceptorClassName = SystemLog.ConfigurationManager.DeploymentSpec.InterceptorClass;
 
 							// An empty or missing class name is not an error; the default

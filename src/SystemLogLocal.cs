@@ -202,8 +202,7 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 			{
 				lock (ObjectLock)
 				{
-					SystemLogImpl impl;
-					impl = (SystemLogImpl)CreationStrategy.GetInstance(ImplementationClassName);
+					SystemLogImpl impl = (SystemLogImpl)CreationStrategy.GetInstance(ImplementationClassName);
 					impl.OnReinit(_credentials);
 				}
 			}
