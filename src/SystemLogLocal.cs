@@ -27,7 +27,7 @@ namespace TrackIt.Core.SystemLog.SystemLogImpl
 	public sealed class SystemLogLocal : SystemLog
 	{
 
-		#region Object members
+		#region Static members
 		private static string ImplementationClassName;
 		private static InstanceInformation InstanceInfo;
 		private static object ObjectLock = new object();
